@@ -196,6 +196,20 @@ namespace Telmevio.Common
 			throw new ArgumentException("stream is not a valid stream of type T");
 		}
 
+		/// <summary>	Returns the encoding of the given name or code page; a blank name gives UTF-8.	</summary>
+		/// <param name="name">Encoding name such as "utf-8" or "windows-1252", or a code page number.</param>
+		public static System.Text.Encoding GetEncoding(string name)
+		{
+			if (string.IsNullOrWhiteSpace(name))
+				return System.Text.Encoding.UTF8;
+
+			int codePage;
+			if (int.TryParse(name, out codePage))
+				return System.Text.Encoding.GetEncoding(codePage);
+
+			return System.Text.Encoding.GetEncoding(name.Trim());
+		}
+
 		/// <summary>	Returns the product version &lt;Major.Minor.Build&gt;	</summary>
 		/// <returns>Product version</returns>
 		/// <remarks>	This method is called from the localization file, so do not rename or remove this method without updating the localization file.</remarks>

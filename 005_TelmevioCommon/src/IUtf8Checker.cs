@@ -1,0 +1,11 @@
+using System.IO;
+
+namespace Telmevio.Common
+{
+	public interface IUtf8Checker
+	{
+		bool Check(string fileName);
+
+		bool IsUtf8(Stream stream);
+	}
+}
