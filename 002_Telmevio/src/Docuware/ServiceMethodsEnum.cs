@@ -5,7 +5,11 @@ namespace Telmevio.Docuware
     public enum SearchMode
     {
         And,
-        Or
+        Or,
+        /// <summary>
+        /// At least one condition must hold, as with Or.
+        /// </summary>
+        Any
     }
 
     public enum SectionPosition
@@ -144,7 +148,11 @@ namespace Telmevio.Docuware
 		None = 0,
         Documents = 1,
 		Metadata = 2,
-		All = Documents | Metadata
+		All = Documents | Metadata,
+		/// <summary>
+		/// Only the fields in the document's metadata list are written.
+		/// </summary>
+		Changed = 4
 	}
 
 	public enum DocumentExportFormat
