@@ -5,6 +5,9 @@ using Telmevio.Common;
 using Telmevio.Common.Security;
 using Xunit;
 
+// The parts keep static state (temporary locations, the product name), so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Telmevio.Tests
 {
     public class CommonTests

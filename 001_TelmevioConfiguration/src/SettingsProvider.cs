@@ -169,14 +169,15 @@ namespace Telmevio.Configuration
                     else
                     {
                         // RemoveNodes keeps the Name, Type and Value attributes and replaces only
-                        // the child content. Leaf elements go through SetElementValue, so several
-                        // leaves with the same name keep only the last value.
+                        // the child content. Leaf elements without attributes go through
+                        // SetElementValue, so several leaves with the same name keep only the last
+                        // value.
                         xSimpleSetting.RemoveNodes();
                         var xElements = setting.GetXml();
                         if (xElements != null)
                         {
                             foreach (var xe in xElements)
-                                if (xe.HasElements)
+                                if (xe.HasElements || xe.HasAttributes)
                                 {
                                     xSimpleSetting.Add(xe);
                                 }
