@@ -2,7 +2,7 @@ using System;
 
 namespace Telmevio.DocuwareExporter
 {
-    public class CompletionTimeEstimator
+    public static class CompletionTimeEstimator
     {
         /// <summary>
         /// Assumes a constant rate. Example: 10 minutes for 20 of 100 items gives 30 seconds each,
@@ -27,7 +27,7 @@ namespace Telmevio.DocuwareExporter
             return estimatedCompletionTime;
         }
 
-        public static string ToReadableString(TimeSpan timeSpan)
+        public static string ToReadableString(this TimeSpan timeSpan)
         {
             if (timeSpan.TotalHours >= 1)
             {

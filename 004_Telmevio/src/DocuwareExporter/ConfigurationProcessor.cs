@@ -20,11 +20,9 @@ using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using Vintasoft.Imaging;
-using Vintasoft.Imaging.Codecs.Decoders;
 using Vintasoft.Imaging.Codecs.Encoders;
 using Vintasoft.Imaging.Codecs.ImageFiles.Tiff;
 using Vintasoft.Imaging.Drawing;
-using Vintasoft.Imaging.Pdf;
 
 namespace Telmevio.DocuwareExporter
 {
@@ -102,16 +100,13 @@ namespace Telmevio.DocuwareExporter
                     var fileCabinetGuid = _profile.DWArchivGuid;
                     if (options.OverrideFileCabinet)
                     {
-                        // The override flag's own string value is turned into a Guid, not a
-                        // separate value, so this only works if that object converts to a GUID
-                        // string.
-                        fileCabinetGuid = new Guid(options.OverrideFileCabinet.ToString());
+                        fileCabinetGuid = new Guid(options.FileCabinet);
                     }
 
                     var searchDialogGuid = _profile.DWSearchDialog;
                     if (options.OverrideSearchDialog)
                     {
-                        searchDialogGuid = new Guid(options.OverrideSearchDialog.ToString());
+                        searchDialogGuid = new Guid(options.SearchDialog);
                     }
 
                     Export(searchData, updateData, fileCabinetGuid, searchDialogGuid, _profile.ExportPath, _profile.FileName);
