@@ -209,6 +209,35 @@ namespace Telmevio.Tests
         }
 
         [Fact]
+        public void MigratesAnOldConfigFile()
+        {
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "docXporter");
+            var name = "migrated-" + Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(Path.Combine(folder, "Migration"));
+            var old = Path.Combine(folder, "Migration", name + ".config");
+            File.WriteAllText(old, "<configuration><applicationSettings><Telmevio.DocuwareExporter.Properties.Settings>" +
+                "<setting name=\"DWUser\" serializeAs=\"String\"><value>admin</value></setting>" +
+                "<setting name=\"ExportMode\" serializeAs=\"String\"><value>Tiff</value></setting>" +
+                "<setting name=\"DWArchivFilter\" serializeAs=\"Xml\"><value><ArrayOfString><string>NAME=Smith</string></ArrayOfString></value></setting>" +
+                "</Telmevio.DocuwareExporter.Properties.Settings></applicationSettings></configuration>");
+            try
+            {
+                Assert.True(ConfigurationProcessor.MigrateConfiguration());
+                var profile = new ConfigurationProfile(new SettingsProvider(Path.Combine(folder, name + ".xml")).Configurations.Values.First());
+                Assert.Equal("admin", profile.DWUser);
+                Assert.Equal(ExportMode.Tiff, profile.ExportMode);
+                Assert.Equal("NAME=Smith", profile.DWArchivFilter.Select(f => f.Name + "=" + f.Value).Single());
+                Assert.True(File.Exists(old + ".done"));
+                Assert.False(ConfigurationProcessor.MigrateConfiguration());
+            }
+            finally
+            {
+                File.Delete(old + ".done");
+                File.Delete(Path.Combine(folder, name + ".xml"));
+            }
+        }
+
+        [Fact]
         public void EstimatorText()
         {
             Assert.Equal(TimeSpan.FromMinutes(40), CompletionTimeEstimator.EstimateCompletionTime(TimeSpan.FromMinutes(10), 20, 100));
