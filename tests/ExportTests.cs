@@ -121,6 +121,25 @@ namespace Telmevio.Tests
         }
 
         [Fact]
+        public void SqlSearchExportsTheDocumentsOfTheQuery()
+        {
+            using (var sqlServer = SqlServerTests.Start(out var connectionString))
+            {
+                try
+                {
+                    Export(p => { p.SearchMode = SearchMode.SqlSearch; p.SqlConnectionString = connectionString; p.SqlSearchQuery = "SELECT DWDOCID FROM Docs WHERE NAME = 'Smith'"; });
+                    Assert.Equal(new[] { "2_1.pdf", "2_2.pdf", "4.pdf" }, Files());
+                    Assert.Empty(new SqlSearch(new ConfigurationProfile(new SettingsProvider(Configure(p => p.SqlConnectionString = connectionString)).Configurations.Values.First())
+                    { SqlSearchQuery = "SELECT DWDOCID FROM Docs WHERE 1 = 0" }).Search());
+                }
+                finally
+                {
+                    sqlServer.Kill();
+                }
+            }
+        }
+
+        [Fact]
         public void ZipAndMergedPdfTargetsCollectEachGroup()
         {
             Export(p => { p.ExportTarget = "ZipFile"; p.GroupPath = "{NAME}"; p.GroupFileNamePattern = "{NAME}-set"; });
