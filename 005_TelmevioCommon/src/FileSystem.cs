@@ -42,11 +42,11 @@ namespace Telmevio.Common
 			lock (TemporaryLocations)
 			{
 				var kept = new List<string>();
+				var protectedFiles = ProtectedTemporaryFiles.Select(Path.GetFullPath).ToList();
 				foreach (var directory in TemporaryLocations)
 				{
 					if (!Directory.Exists(directory))
 						continue;
-					var protectedFiles = ProtectedTemporaryFiles.Select(Path.GetFullPath).ToList();
 					foreach (var file in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
 					{
 						if (!protectedFiles.Contains(Path.GetFullPath(file)))

@@ -191,7 +191,7 @@ namespace Telmevio.Docuware.PlatformServices
 
         public Document GetDocumentFromFileCabinet(Guid fileCabinet, int documentId)
         {
-            var item = _connection.GetFromDocumentForDocument(documentId, fileCabinet.ToString()).Content.GetDocumentFromSelfRelation();
+            var item = GetDwDocument(fileCabinet, documentId).GetDocumentFromSelfRelation();
             return ToDocument(item, fileCabinet, GetFields(GetFileCabinet(fileCabinet)));
         }
 

@@ -1,9 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Text;
 using Telmevio.Common;
-using Telmevio.Docuware;
 
 namespace Telmevio.DocuwareExporter.ScribanTemplating
 {
@@ -12,12 +8,10 @@ namespace Telmevio.DocuwareExporter.ScribanTemplating
     /// then the repetition template once per document. {FIELD} stands for a field or variable,
     /// {[cr]} {[lf]} {[crlf]} {[tab]} for those characters.
     /// </summary>
-    public class LegacyCsvIndexFile : IIndexFile
+    public class LegacyCsvIndexFile : IndexFileBase
     {
         private readonly string _documentTemplate;
         private readonly string _repetitionTemplate;
-        private readonly Dictionary<string, object> _variables = new Dictionary<string, object>();
-        private readonly StringBuilder _content = new StringBuilder();
 
         public LegacyCsvIndexFile(string documentTemplate, string repetitionTemplate)
         {
@@ -25,24 +19,14 @@ namespace Telmevio.DocuwareExporter.ScribanTemplating
             _repetitionTemplate = repetitionTemplate ?? string.Empty;
         }
 
-        public string TemplateDefinition { get; set; }
-        public string TargetFileName { get; set; }
-        public bool AppendToExisting { get; set; }
-        public MetadataCollection Metadata { get; set; }
-
-        public void AddAdditionalVariable(string name, object value)
+        public override void AddContent()
         {
-            _variables[name] = value;
-        }
-
-        public void AddContent()
-        {
-            if (!AppendToExisting || _content.Length == 0)
+            if (!AppendToExisting || Content.Length == 0)
             {
-                _content.Clear();
-                _content.Append(Replace(_documentTemplate));
+                Content.Clear();
+                Content.Append(Replace(_documentTemplate));
             }
-            _content.Append(Replace(_repetitionTemplate));
+            Content.Append(Replace(_repetitionTemplate));
         }
 
         private string Replace(string template)
@@ -50,17 +34,12 @@ namespace Telmevio.DocuwareExporter.ScribanTemplating
             if (Metadata != null)
                 foreach (var field in Metadata)
                     template = template.Replace("{" + field.FieldName + "}", field.FieldValue);
-            foreach (var variable in _variables)
+            foreach (var variable in Variables)
                 template = template.Replace("{" + variable.Key + "}", Convert.ToString(variable.Value));
             return template.ReplaceInvariant("{[crlf]}", "\r\n")
                 .ReplaceInvariant("{[cr]}", "\r")
                 .ReplaceInvariant("{[lf]}", "\n")
                 .ReplaceInvariant("{[tab]}", "\t");
-        }
-
-        public void Save(Encoding encoding)
-        {
-            File.WriteAllText(TargetFileName, _content.ToString(), encoding);
         }
     }
 }
