@@ -44,6 +44,18 @@ namespace Telmevio.Tests
         }
 
         [Fact]
+        public void HtmlRichTextBoxGivesTypedTextTheFormatBeforeIt()
+        {
+            using (var box = new HtmlRichTextBox())
+            {
+                box.AddHTML("<p><b>bold</b></p>");
+                box.SelectedText = "er";
+
+                Assert.Equal("<p><b>bolder</b></p>", box.GetHTML(true, true));
+            }
+        }
+
+        [Fact]
         public void TextEditorShowsTheFormattedTextAndItsSourceAndReturnsTheEdits()
         {
             using (var editor = new TextEditor())

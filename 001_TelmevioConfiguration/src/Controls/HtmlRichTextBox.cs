@@ -111,6 +111,8 @@ namespace Telmevio.Controls
             void Add(string part, Font font, Color partColor, int partOffset)
             {
                 part = WebUtility.HtmlDecode(part).Replace("\r\n", "\n");
+                if (part.Length == 0) return;
+
                 int from = start + text.Length;
                 text.Append(part);
                 formats.Add(() => Format(from, part.Length, f =>
