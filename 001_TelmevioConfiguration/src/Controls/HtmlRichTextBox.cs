@@ -45,7 +45,11 @@ namespace Telmevio.Controls
         /// </summary>
         public new Font SelectionFont
         {
-            get { return SelectedFormats.Select(f => f.Font).Distinct().Count() == 1 ? SelectedFormats.First().Font : null; }
+            get
+            {
+                var fonts = SelectedFormats.Select(f => f.Font).Distinct().ToList();
+                return fonts.Count == 1 ? fonts[0] : null;
+            }
             set { Format(SelectionStart, SelectionLength, f => f.Font = value); }
         }
 
@@ -54,7 +58,11 @@ namespace Telmevio.Controls
         /// </summary>
         public new Color SelectionColor
         {
-            get { return SelectedFormats.Select(f => f.Color).Distinct().Count() == 1 ? SelectedFormats.First().Color : Color.Empty; }
+            get
+            {
+                var colors = SelectedFormats.Select(f => f.Color).Distinct().ToList();
+                return colors.Count == 1 ? colors[0] : Color.Empty;
+            }
             set { Format(SelectionStart, SelectionLength, f => f.Color = value); }
         }
 
