@@ -142,8 +142,13 @@ namespace Telmevio.Tests
         [Fact]
         public void ZipAndMergedPdfTargetsCollectEachGroup()
         {
-            Export(p => { p.ExportTarget = "ZipFile"; p.GroupPath = "{NAME}"; p.GroupFileNamePattern = "{NAME}-set"; });
-            Assert.Equal(new[] { "Miller-set.zip", "Smith-set.zip" }, Files());
+            Export(p =>
+            {
+                p.ExportTarget = "ZipFile"; p.GroupPath = "{NAME}"; p.GroupFileNamePattern = "{NAME}-set";
+                p.IndexFileMode = IndexFileMode.Document; p.IndexFileNamePattern = "{DWDOCID}.csv"; p.IndexFileRepetitionTemplate = "{DWDOCID};{NAME}";
+            });
+            Assert.Equal(new[] { "1.csv", "2.csv", "3.csv", "4.csv", "5.csv", "Miller-set.zip", "Smith-set.zip" }, Files());
+            Assert.Equal("4;Smith", File.ReadAllText(Path.Combine(_target, "4.csv")));
             using (var zip = ZipFile.OpenRead(Path.Combine(_target, "Smith-set.zip")))
                 Assert.Equal(new[] { "2_1.pdf", "2_2.pdf", "4.pdf" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n));
 

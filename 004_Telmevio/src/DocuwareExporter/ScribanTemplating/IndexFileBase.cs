@@ -28,6 +28,7 @@ namespace Telmevio.DocuwareExporter.ScribanTemplating
 
         public void Save(Encoding encoding)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(TargetFileName)));
             File.WriteAllText(TargetFileName, Content.ToString(), encoding);
         }
     }
