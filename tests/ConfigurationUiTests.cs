@@ -115,6 +115,8 @@ namespace Telmevio.Tests
                 var box = Find<HtmlRichTextBox>(editor, "txtFormattedText");
                 var variables = Tool<ToolStripPlaceholderComboBox>(editor, "tsVariables").ComboBoxTree;
                 box.Text = "Hello world";
+                box.Select(0, 5);
+                box.SelectionFont = new Font(box.Font, FontStyle.Bold);
                 box.Select(6, 5);
 
                 Assert.Equal(new[] { "User", "    NAME", "    MAIL" }, variables.Items.Cast<object>().Select(variables.GetItemText));
@@ -124,6 +126,7 @@ namespace Telmevio.Tests
 
                 Assert.Equal("Hello {MAIL}", box.Text);
                 Assert.Equal(12, box.SelectionStart);
+                Assert.Equal("<p><b>Hello</b> {MAIL}</p>", box.GetHTML(true, false));
                 Assert.Equal(-1, variables.SelectedIndex);
             }
         }

@@ -312,8 +312,7 @@ namespace Telmevio.Configuration.UIEditors
 
             var ph = "{" + e.Value.Name + "}";
             var currentSelection = txtFormattedText.SelectionStart;
-            txtFormattedText.Text = txtFormattedText.Text.Substring(0, currentSelection) + ph +
-                                    txtFormattedText.Text.Substring(currentSelection + txtFormattedText.SelectionLength);
+            txtFormattedText.SelectedText = ph;
             txtFormattedText.SelectionStart = currentSelection + ph.Length;
         }
 
