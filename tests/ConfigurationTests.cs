@@ -144,6 +144,7 @@ namespace Telmevio.Tests
             };
             foreach (var value in values)
                 configuration.SetValue("Group", value.Key, value.Value);
+            configuration.SetValue("Void", "Simple", new SimpleType { Value = "VOID" });
             provider.StoreConfigurations();
 
             var reloaded = new SettingsProvider(file).Configurations["main"];
@@ -157,6 +158,7 @@ namespace Telmevio.Tests
                 else
                     Assert.Equal(string.Concat(((IComplexSetting)value.Value).GetXml()), string.Concat(setting.GetXml()));
             }
+            Assert.Equal("VOID", ((SimpleType)reloaded.GetValue("Void", "Simple").Value).Value);
             Assert.Equal("Smith", ((DocuwareSearchType)reloaded.GetValue("Group", "DocuwareSearch").Value).SearchCriteria["NAME"].FieldValue);
             Assert.Throws<ArgumentException>(() => reloaded.GetValue("Group", "Missing"));
         }

@@ -152,7 +152,7 @@ namespace Telmevio.Configuration
                             setting.Value = convertedValue;
                         }
                         else
-                            setting.Value = ((SettingTypes.SimpleType)value).Value;
+                            setting.Value = (SettingTypes.SimpleType)value;
                     else
                         setting.Value = value;
                     return;
