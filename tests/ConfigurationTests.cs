@@ -19,6 +19,11 @@ namespace Telmevio.Tests
             public string Value { get; set; }
         }
 
+        public class Rate
+        {
+            public decimal Value { get; set; }
+        }
+
         public class Profile : ClientConfigurationBase
         {
             public Profile(Telmevio.Configuration.Configuration configuration)
@@ -82,6 +87,8 @@ namespace Telmevio.Tests
             configuration.SetGlobalValue("Removed", "r");
             provider.StoreConfigurations();
             configuration.RemoveGlobalValue("Removed");
+            configuration.SetGlobalValue("Unsaved", "u");
+            configuration.RemoveGlobalValue("Unsaved");
             provider.StoreConfigurations();
 
             var reloaded = new SettingsProvider(file).Configurations["main"];
@@ -112,6 +119,7 @@ namespace Telmevio.Tests
             var list = new List<Mapping> { new Mapping { Name = "A", Value = "1" }, new Mapping { Name = "B" } };
             provider.Configurations["main"].SetValueList("Local", list);
             provider.SetValueList("Shared", list);
+            provider.Configurations["main"].SetValueList("Rates", new List<Rate> { new Rate { Value = 1.5m } });
             provider.StoreConfigurations();
 
             var reloaded = new SettingsProvider(file);
@@ -120,6 +128,16 @@ namespace Telmevio.Tests
                 Assert.Equal(new[] { "A=1", "B=" }, read.Select(m => m.Name + "=" + m.Value));
             }
             Assert.Null(reloaded.GetValueList<Mapping>("Unknown"));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5m, reloaded.Configurations["main"].GetValueList<Rate>("Rates").Single().Value);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -169,6 +187,7 @@ namespace Telmevio.Tests
             var file = NewFile("first");
             var provider = new SettingsProvider(file);
             provider.CreateConfiguration("second", "Export");
+            provider.StoreConfiguration("second");
             provider.CopyConfiguration("first", "copy");
             provider.Configurations["first"].SetGeneralValue("Linked", "second",  false, new ConfigurationPropertyAttribute { LinkedToConfigurationCategory = "Export" });
             provider.StoreConfigurations();
@@ -183,6 +202,10 @@ namespace Telmevio.Tests
             provider.MoveConfiguration("renamed", "");
             Assert.Equal(new[] { "renamed", "first", "moved" }, names());
             provider.MoveConfiguration("renamed", "first");
+            Assert.Equal(new[] { "first", "renamed", "moved" }, names());
+            provider.MoveConfiguration("renamed", "unknown");
+            provider.MoveConfiguration("renamed", "renamed");
+            provider.StoreConfigurations();
             Assert.Equal(new[] { "first", "renamed", "moved" }, names());
             provider.DeleteConfiguration("renamed");
             Assert.Equal(new[] { "first", "moved" }, names());

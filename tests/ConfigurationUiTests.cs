@@ -128,6 +128,13 @@ namespace Telmevio.Tests
                 Assert.Equal(12, box.SelectionStart);
                 Assert.Equal("<p><b>Hello</b> {MAIL}</p>", box.GetHTML(true, false));
                 Assert.Equal(-1, variables.SelectedIndex);
+
+                Tool<ToolStripButton>(editor, "tsShowSource").PerformClick();
+                var source = Find<TextBox>(editor, "txtSourceCode");
+                source.Select(source.Text.IndexOf("</p>"), 0);
+                variables.SelectedIndex = 1;
+                Tool<ToolStripButton>(editor, "tsShowSource").PerformClick();
+                Assert.Equal("Hello {MAIL}{NAME}", box.Text);
             }
         }
 
@@ -181,7 +188,7 @@ namespace Telmevio.Tests
                 var search = new DocuwareSearch
                 {
                     DocuwareProxy = proxy.Object, MetadataCollection = values, IsSearchMode = true,
-                    SearchModeOperator = SearchMode.And
+                    SearchModeOperator = SearchMode.And, SelectedFileCabinet = cabinet
                 };
                 form.Controls.Add(search);
                 form.Show();
@@ -189,7 +196,7 @@ namespace Telmevio.Tests
                 var grid = Find<PropertyGridEx>(search, "gridFields");
 
                 Assert.Equal(new[] { "", "Invoices" }, cabinets.Items.Cast<DocuwareFileCabinet>().Select(c => c.Name));
-                cabinets.SelectedIndex = 1;
+                Assert.Equal(1, cabinets.SelectedIndex);
 
                 Assert.Equal(new[] { "Search Operator", "Database Name", "Search Value", "Database Name", "Search Value" },
                     grid.Item.Select(p => p.Name));
@@ -204,6 +211,12 @@ namespace Telmevio.Tests
                 Assert.Equal(cabinet.Guid, criteria.FileCabinetGuid);
                 Assert.Equal(new[] { "NAME=Smith*" }, criteria.Select(m => m.FieldName + "=" + m.FieldValue));
                 Assert.Equal(SearchMode.Or, search.SearchModeOperator);
+
+                search.IsSearchMode = false;
+                cabinets.SelectedIndex = 0;
+                cabinets.SelectedIndex = 1;
+                Assert.Equal(4, grid.Item.Count);
+                Assert.Equal(SearchMode.And, search.SearchModeOperator);
             }
         }
     }

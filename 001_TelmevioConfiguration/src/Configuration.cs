@@ -342,8 +342,9 @@ namespace Telmevio.Configuration
                         var converter = System.ComponentModel.TypeDescriptor.GetConverter(pi.PropertyType);
 
                         // A missing attribute is converted from "", so absent fields fail per
-                        // property and are only logged, leaving their default value.
-                        var valueToSet = converter.ConvertFrom(attrib != null ? attrib.Value : string.Empty);
+                        // property and are only logged, leaving their default value. The values are
+                        // read in the invariant format that SetValueList writes.
+                        var valueToSet = converter.ConvertFrom(null, System.Globalization.CultureInfo.InvariantCulture, attrib != null ? attrib.Value : string.Empty);
                         pi.SetValue(t, valueToSet, null);
                     }
                     catch (Exception ex)

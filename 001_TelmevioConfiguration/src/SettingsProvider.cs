@@ -287,11 +287,14 @@ namespace Telmevio.Configuration
             Configuration c = new Configuration();
             c.SettingsProvider = this;
             c.XmlElement = element;
+            c.Name = name;
+            if (!string.IsNullOrWhiteSpace(category))
+                c.Category = category;
 
             xmlFile.Element("Configurations").Add(element);
+            _configurations.Add(name, c);
 
-            // The new element is written to the file with the other configurations. It is not
-            // added to _configurations here.
+            // The new element is written to the file with the other configurations.
             StoreConfigurations();
         }
 
@@ -318,7 +321,7 @@ namespace Telmevio.Configuration
             try
             {
                 xmlFile.Element("Configurations").Elements("Configuration")
-                    .Where(e => e.Attribute("Name").Value == name && e.Attribute("Category").Value == category).Remove();
+                    .Where(e => e.Attribute("Name").Value == name && (string) e.Attribute("Category") == category).Remove();
                 StoreConfigurations();
             }
             catch
@@ -391,11 +394,17 @@ namespace Telmevio.Configuration
                 XElement xe =
                     xmlFile.Element("Configurations").Elements("Configuration")
                         .Single(e => e.Attribute("Name").Value == name);
+                XElement target = null;
+                // The target is found before the removal, so an unknown insertAfterName, or the
+                // moved configuration's own name, throws while the configuration is still in place.
+                if (!string.IsNullOrWhiteSpace(insertAfterName))
+                    target =
+                        xmlFile.Element("Configurations").Elements("Configuration")
+                            .Single(e => e.Attribute("Name").Value == insertAfterName && e != xe);
                 // Removed first so that the re-add below attaches the same node instead of a
                 // clone. The Configuration object in _configurations therefore stays bound to the
                 // saved element.
                 xe.Remove();
-                XElement target = null;
                 // An empty or whitespace insertAfterName moves the configuration to the first
                 // position.
                 if (string.IsNullOrWhiteSpace(insertAfterName))
@@ -405,9 +414,6 @@ namespace Telmevio.Configuration
                 }
                 else
                 {
-                    target =
-                        xmlFile.Element("Configurations").Elements("Configuration")
-                            .Single(e => e.Attribute("Name").Value == insertAfterName);
                     target.AddAfterSelf(xe);
                 }
 
@@ -983,7 +989,8 @@ namespace Telmevio.Configuration
             // Removing only the dictionary key would leave the element in the file, because
             // StoreGlobalConfiguration sets values that are in the dictionary and never deletes
             // elements.
-            xmlFile.Element("GlobalConfigurations").Element("General").Element(name).Remove();
+            // A value that was never stored has no element to remove.
+            xmlFile.Element("GlobalConfigurations")?.Element("General")?.Element(name)?.Remove();
         }
 
         public static string GetSettingsFilePath()

@@ -311,6 +311,14 @@ namespace Telmevio.Configuration.UIEditors
             if (e.Value == null) return;
 
             var ph = "{" + e.Value.Name + "}";
+            // In the source view the placeholder goes into the source box, which the toggle and
+            // OK read back.
+            if (tsShowSource.Checked)
+            {
+                txtSourceCode.SelectedText = ph;
+                return;
+            }
+
             var currentSelection = txtFormattedText.SelectionStart;
             txtFormattedText.SelectedText = ph;
             txtFormattedText.SelectionStart = currentSelection + ph.Length;

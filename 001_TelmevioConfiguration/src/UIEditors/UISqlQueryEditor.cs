@@ -40,10 +40,12 @@ namespace Telmevio.Configuration.UIEditors
                         var customAttribut = attr as ExtendedTagAttribute;
                         if (customAttribut == null)
                             continue;
-                        // Unlike the text editor, Placeholders is not checked for null, so it must
-                        // be set on any ExtendedTagAttribute used here.
-                        foreach(Placeholder placeholder in customAttribut.Placeholders)
-                            form.AddPlaceholder(placeholder.Category, placeholder.Name, placeholder.Value);
+                        // As in the text editor, an attribute without placeholders adds none.
+                        if (customAttribut.Placeholders != null)
+                        {
+                            foreach(Placeholder placeholder in customAttribut.Placeholders)
+                                form.AddPlaceholder(placeholder.Category, placeholder.Name, placeholder.Value);
+                        }
                         var properties = form.GetType().GetProperties();
                         foreach (var prop in properties)
                             if (customAttribut.UIEditorPropertyValues.ContainsKey(prop.Name))

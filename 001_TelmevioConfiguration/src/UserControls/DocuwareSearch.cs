@@ -18,6 +18,7 @@ namespace Telmevio.Configuration.UserControls
     private SearchMode _searchModeOperator;
     private List<DocuwareField> _fields;
     private bool _hideFileCabinetSelection;
+    private Guid _presetFileCabinetGuid;
 
     public event EventHandler ValueChanged;
 
@@ -176,7 +177,7 @@ namespace Telmevio.Configuration.UserControls
         // Reads the grid, so it returns the user's choice; before the grid is built it returns the
         // default.
         foreach (CustomProperty property in gridFields.Item)
-          if (property.Tag != null && (string)property.Tag == "SearchModeOperator")
+          if (property.Tag as string == "SearchModeOperator")
             return (SearchMode)property.Value;
 
         return default(SearchMode);
@@ -202,7 +203,12 @@ namespace Telmevio.Configuration.UserControls
         else
           return (tsComboFileCabinets.ComboBox.SelectedItem as DocuwareFileCabinet);
       }
-      set { tsComboFileCabinets.ComboBox.SelectedItem = value; }
+      set
+      {
+        // Kept for the load, where binding the cabinet list replaces the selection.
+        _presetFileCabinetGuid = value?.Guid ?? Guid.Empty;
+        tsComboFileCabinets.ComboBox.SelectedItem = value;
+      }
     }
 
     public Guid SelectedFileCabinetGuid
@@ -214,7 +220,11 @@ namespace Telmevio.Configuration.UserControls
         else
           return (Guid)tsComboFileCabinets.ComboBox.SelectedValue;
       }
-      set { tsComboFileCabinets.ComboBox.SelectedValue = value; }
+      set
+      {
+        _presetFileCabinetGuid = value;
+        tsComboFileCabinets.ComboBox.SelectedValue = value;
+      }
     }
 
     public bool HideFileCabinetSelection
@@ -239,7 +249,7 @@ namespace Telmevio.Configuration.UserControls
     private MetadataCollection GetSearchCriteria()
     {
       var mc = new MetadataCollection();
-      mc.FileCabinetGuid = SelectedFileCabinet.Guid;
+      mc.FileCabinetGuid = SelectedFileCabinet?.Guid ?? Guid.Empty;
       foreach (CustomProperty customProperty in gridFields.Item)
       {
         var docuwareField = customProperty.Tag as DocuwareField;
@@ -262,12 +272,16 @@ namespace Telmevio.Configuration.UserControls
       tsComboFileCabinets.ComboBox.DisplayMember = "Name";
       tsComboFileCabinets.ComboBox.ValueMember = "Guid";
       tsComboFileCabinets.ComboBox.DataSource = list;
+      if (_presetFileCabinetGuid != Guid.Empty)
+        tsComboFileCabinets.ComboBox.SelectedValue = _presetFileCabinetGuid;
       // Attached after DataSource so the first selection made by binding does not load fields.
       tsComboFileCabinets.ComboBox.SelectedValueChanged += ComboFileCabinetsOnSelectedValueChanged;
 
+      // Selecting the value that is already selected raises no event, so the fields of the
+      // selected cabinet are loaded here.
       if (SelectedFileCabinet != null)
       {
-        tsComboFileCabinets.ComboBox.SelectedValue = SelectedFileCabinet.Guid;
+        ComboFileCabinetsOnSelectedValueChanged(this, EventArgs.Empty);
       }
 
       _isLoading = false;
