@@ -46,6 +46,10 @@ namespace Telmevio.Tests
             clone.SetValue("A", "changed");
             Assert.Equal("2", collection["A"].FieldValue);
             Assert.True(clone.IsInitialized);
+
+            var untyped = new MetadataCollection { new Metadata("K", "x", 5) };
+            untyped.Remove("K");
+            Assert.Empty(untyped);
         }
 
         [Fact]
@@ -124,6 +128,10 @@ namespace Telmevio.Tests
             sorted.Sort();
             Assert.Equal(new[] { 3, 7, 42 }, sorted.Select(d => d.DocumentId));
             Assert.Equal(-1, document.CompareTo(null));
+
+            var cabinet = Guid.NewGuid();
+            var dialog = Guid.NewGuid();
+            Assert.Contains(new FileCabinetDialogKey(cabinet, dialog), new HashSet<FileCabinetDialogKey> { new FileCabinetDialogKey(cabinet, dialog) });
         }
 
         [Fact]

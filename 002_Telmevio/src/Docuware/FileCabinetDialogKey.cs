@@ -47,6 +47,15 @@ namespace Telmevio.Docuware
             return this.FileCabinetGuid.Equals(other.FileCabinetGuid) && this.DialogGuid.Equals(other.DialogGuid);
         }
 
+        /// <summary>
+        /// Built from the same two Guids as Equals, so equal keys find each other in dictionaries
+        /// and hash sets.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return this.FileCabinetGuid.GetHashCode() ^ this.DialogGuid.GetHashCode();
+        }
+
         #endregion
     }
 }

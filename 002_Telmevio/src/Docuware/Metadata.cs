@@ -62,7 +62,7 @@ namespace Telmevio.Docuware
             if (string.IsNullOrWhiteSpace(fieldName))
                 throw new ArgumentNullException("fieldName");
 
-            if (fieldType == null)
+            if (fieldType == null && !ignoreValidation)
                 throw new ArgumentNullException("fieldType");
 
             FieldName = fieldName;
