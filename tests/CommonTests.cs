@@ -187,5 +187,18 @@ namespace Telmevio.Tests
             Assert.True(100F.NearBy(105F, 0.05F));
             Assert.False(100F.NearBy(105.5F, 0.05F));
         }
+
+        [Fact]
+        public void PropertyGridMessageFilterReportsAMouseUpLeftOfAndAboveTheControl()
+        {
+            using (var control = new System.Windows.Forms.Control())
+            {
+                System.Windows.Forms.MouseEventArgs seen = null;
+                var filter = new PropertyGridMessageFilter(control, (sender, e) => seen = e);
+                var message = System.Windows.Forms.Message.Create(control.Handle, 0x0202, IntPtr.Zero, new IntPtr(unchecked((int)0xFFFAFFFB)));
+                Assert.False(filter.PreFilterMessage(ref message));
+                Assert.Equal(new System.Drawing.Point(-5, -6), seen.Location);
+            }
+        }
     }
 }

@@ -34,8 +34,8 @@ namespace Telmevio.Common
 				{
 					MouseEventArgs e = new MouseEventArgs(button,
 										1, // clicks
-										(int)(m.LParam.ToInt32() & 0xFFFF),
-										(int)(m.LParam.ToInt32() >> 16),
+										(short)(m.LParam.ToInt64() & 0xFFFF),
+										(short)((m.LParam.ToInt64() >> 16) & 0xFFFF),
 										0); // delta
 					MouseUp(Control, e);
 				}

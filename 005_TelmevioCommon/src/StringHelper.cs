@@ -22,8 +22,8 @@ namespace Telmevio.Common
 		{
 			var chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ1234567890".ToCharArray();
 			var data = new byte[length];
-			var crypto = new RNGCryptoServiceProvider();
-			crypto.GetNonZeroBytes(data);
+			using (var crypto = new RNGCryptoServiceProvider())
+				crypto.GetNonZeroBytes(data);
 
 			var builder = new StringBuilder(length);
 			foreach (var b in data)

@@ -76,7 +76,7 @@ namespace Telmevio.Common
 		public static System.Drawing.PointF ParsePointF(string value)
 		{
 			if (string.IsNullOrWhiteSpace(value))
-				throw new ArgumentNullException(value);
+				throw new ArgumentNullException(nameof(value));
 
 			var points = value.Split(new char[] { ';' });
 			if (points.Length != 2)
