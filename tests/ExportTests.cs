@@ -97,6 +97,11 @@ namespace Telmevio.Tests
             Assert.Equal(2, XElement.Load(Path.Combine(_server.Folder, "server.xml")).Descendants("Value").Count(v => v.Value == "done"));
             Assert.Contains("Use 'Classic-search' to retrieve documents.", log);
 
+            log = Export(p => { }, new ExecutionOptions { UpdateData = "STATUS=done" });
+            Assert.Contains("Use 'Classic-search' to retrieve documents.", log);
+            Assert.Equal(new[] { "1.pdf", "2_1.pdf", "2_2.pdf", "3.txt", "4.pdf", "5.pdf" }, Files());
+            Assert.Equal(5, XElement.Load(Path.Combine(_server.Folder, "server.xml")).Descendants("Value").Count(v => v.Value == "done"));
+
             Assert.Contains("Invalid parameters passed from command line.", Export(p => { }, new ExecutionOptions { Query = "NAME" }));
         }
 
@@ -142,13 +147,16 @@ namespace Telmevio.Tests
         [Fact]
         public void ZipAndMergedPdfTargetsCollectEachGroup()
         {
-            Export(p =>
+            Action<ConfigurationProfile> zipTarget = p =>
             {
                 p.ExportTarget = "ZipFile"; p.GroupPath = "{NAME}"; p.GroupFileNamePattern = "{NAME}-set";
                 p.IndexFileMode = IndexFileMode.Document; p.IndexFileNamePattern = "{DWDOCID}.csv"; p.IndexFileRepetitionTemplate = "{DWDOCID};{NAME}";
-            });
+            };
+            Export(zipTarget);
             Assert.Equal(new[] { "1.csv", "2.csv", "3.csv", "4.csv", "5.csv", "Miller-set.zip", "Smith-set.zip" }, Files());
             Assert.Equal("4;Smith", File.ReadAllText(Path.Combine(_target, "4.csv")));
+            File.Delete(Path.Combine(_target, "Smith-set.zip"));
+            Assert.DoesNotContain("Export error", Export(zipTarget));
             using (var zip = ZipFile.OpenRead(Path.Combine(_target, "Smith-set.zip")))
                 Assert.Equal(new[] { "2_1.pdf", "2_2.pdf", "4.pdf" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n));
 

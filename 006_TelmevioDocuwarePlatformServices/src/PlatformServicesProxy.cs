@@ -119,29 +119,33 @@ namespace Telmevio.Docuware.PlatformServices
 
             var result = dialog.GetDocumentsResult(query);
             LastSearchDocumentCount = result.Count.Value;
+            var items = result.Items;
+            if (!useNextRelation)
+            {
+                // Classic paging: the query runs again from the next start. Every page is read
+                // before the first document is handed out, so index updates made during the export
+                // cannot move documents out of the pages still to come.
+                items = new List<DwDocument>(items);
+                while (result.Items.Count > 0 && query.Start + result.Items.Count < result.Count.Value)
+                {
+                    query.Start += result.Items.Count;
+                    result = dialog.GetDocumentsResult(query);
+                    items.AddRange(result.Items);
+                }
+            }
             var returned = 0;
             while (true)
             {
-                foreach (var item in result.Items)
+                foreach (var item in items)
                 {
                     if (maxResults > 0 && returned++ >= maxResults)
                         yield break;
                     yield return ToDocument(item, fileCabinet, fields);
                 }
-                if (useNextRelation)
-                {
-                    if (result.NextRelationLink == null)
-                        yield break;
-                    result = result.GetDocumentsQueryResultFromNextRelation();
-                }
-                else
-                {
-                    // Classic paging: the query runs again from the next start.
-                    if (result.Items.Count == 0 || query.Start + result.Items.Count >= result.Count.Value)
-                        yield break;
-                    query.Start += result.Items.Count;
-                    result = dialog.GetDocumentsResult(query);
-                }
+                if (!useNextRelation || result.NextRelationLink == null)
+                    yield break;
+                result = result.GetDocumentsQueryResultFromNextRelation();
+                items = result.Items;
             }
         }
 

@@ -225,7 +225,9 @@ namespace Telmevio.DocuwareExporter
                     }
                     Program.Log.Debug("Verifying search vs. update fields");
                     var useNextRelation = true;
-                    if (_profile.DWArchivUpdateIndex.Count == 0)
+                    // updateData holds the configured update fields and those given on the command
+                    // line.
+                    if (updateData.Count == 0)
                     {
                         Program.Log.Debug("No DWArchivUpdateIndex has been defined.");
                     }
@@ -239,7 +241,7 @@ namespace Telmevio.DocuwareExporter
                             }
 
                             var data = fieldData.Split('=');
-                            if (_profile.DWArchivUpdateIndex.Any(f => f.Name.Equals(data[0], StringComparison.InvariantCultureIgnoreCase)))
+                            if (updateData.Any(f => f.Split('=')[0].Equals(data[0], StringComparison.InvariantCultureIgnoreCase)))
                             {
                                 Program.Log.DebugFormat("Search field {0} is also used for index-update.", data[0]);
                                 useNextRelation = false;
@@ -575,8 +577,12 @@ namespace Telmevio.DocuwareExporter
                                 Directory.CreateDirectory(info.Value.TargetPath);
                             }
 
-                            // CreateFromDirectory throws if the ZIP already exists, so a rerun
-                            // into the same target fails for that group.
+                            // CreateFromDirectory throws if the ZIP already exists, so the ZIP of
+                            // an earlier run is replaced, as File.Copy replaces exported files.
+                            if (File.Exists(targetFiletoCreate))
+                            {
+                                File.Delete(targetFiletoCreate);
+                            }
                             ZipFile.CreateFromDirectory(info.Value.GroupPath, targetFiletoCreate);
                         }
                     }
@@ -777,10 +783,10 @@ namespace Telmevio.DocuwareExporter
             {
                 if (match.Value.Contains(":"))
                 {
-                    // Only the first two parts are kept, so a format that itself contains ':' (for
-                    // example a time like HH:mm) is cut at its first colon, and the full match
-                    // text no longer equals the rebuilt key.
-                    var varParts = match.Value.Trim('{', '}').Split(':');
+                    // Split at the first ':' only, so a format that itself contains ':' (for
+                    // example a time like HH:mm) is kept whole and the rebuilt key equals the
+                    // match text.
+                    var varParts = match.Value.Trim('{', '}').Split(new[] { ':' }, 2);
                     result.Add(new KeyValuePair<string, string>(varParts[0], varParts[1]));
                 }
             }
