@@ -291,8 +291,8 @@ namespace Telmevio.Configuration
             if (!string.IsNullOrWhiteSpace(category))
                 c.Category = category;
 
-            xmlFile.Element("Configurations").Add(element);
             _configurations.Add(name, c);
+            xmlFile.Element("Configurations").Add(element);
 
             // The new element is written to the file with the other configurations.
             StoreConfigurations();
