@@ -9,7 +9,7 @@ namespace Telmevio.Tests
 {
     public class ExporterLicenseTests
     {
-        public static string Exporter => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "004_Telmevio", "bin",
+        public static string Exporter => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "Telmevio.DocuwareExporter", "bin",
             Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar))), "net48", "DocuwareExporter.exe"));
 
         public static string Run(params string[] arguments)
