@@ -200,9 +200,8 @@ namespace Telmevio.Common
             }
             catch (Exception ex)
             {
-                var msg = ex.Message;
                 // The original exception is not kept as the inner exception, only its message.
-                throw new Exception("Unable to convert " + s + " with format " + format + " to DateTime. " + msg);
+                throw new Exception("Unable to convert " + s + " with format " + format + " to DateTime. " + ex.Message);
             }
         }
 

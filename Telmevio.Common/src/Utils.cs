@@ -100,11 +100,11 @@ namespace Telmevio.Common
 				value,
 				pattern,
 				new System.Text.RegularExpressions.MatchEvaluator(
-					delegate(System.Text.RegularExpressions.Match match1)
+					delegate(System.Text.RegularExpressions.Match match)
 					{
 						var result = DateTime.Today;
-						var functionOp = match1.Groups["Operator"].Value;
-						var modifier = match1.Groups["Modifier"].Value;
+						var functionOp = match.Groups["Operator"].Value;
+						var modifier = match.Groups["Modifier"].Value;
 						var mod = 0;
 						if (int.TryParse(modifier, out mod))
 						{

@@ -56,8 +56,7 @@ namespace Telmevio.DocuwareExporter
 
                 // A new file is created with an empty configuration name. Only the first
                 // configuration in the file is ever used.
-                var configName = "";
-                SettingsProvider.CreateEmptyConfigurationFile(configFile, configName);
+                SettingsProvider.CreateEmptyConfigurationFile(configFile, "");
             }
 
             _sp = new SettingsProvider(configFile);

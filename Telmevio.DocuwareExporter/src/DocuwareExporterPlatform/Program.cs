@@ -31,7 +31,7 @@ namespace Telmevio.DocuwareExporterPlatform
             var configOption = parser.AddStringParameter("-config", "The config file", false);
             configOption.AddAlias("-c");
             var queryOption = parser.AddStringParameter("-q", "Query String FIELD1=Value1#FIELD2=Value2 (optional)", false);
-			var updateDateOption = parser.AddStringParameter("-u", "Update Date String FIELD1=Value1#FIELD2=Value2 (optional)", false);
+			var updateDataOption = parser.AddStringParameter("-u", "Update Date String FIELD1=Value1#FIELD2=Value2 (optional)", false);
 			var fileCabinetOption = parser.AddStringParameter("-fc", "File Cabinet Guid (optional)", false);
             var searchDialogOption = parser.AddStringParameter("-sd", "Search Dialog Guid (optional)", false);
             var registerOption = parser.AddStringParameter("--register", "Register license key", false);
@@ -163,7 +163,7 @@ namespace Telmevio.DocuwareExporterPlatform
                             Query = queryOption.isMatched ? Convert.ToString(queryOption.Value) : null,
                             FileCabinet = fileCabinetOption.isMatched ? Convert.ToString(fileCabinetOption.Value) : null,
                             SearchDialog = searchDialogOption.isMatched ? Convert.ToString(searchDialogOption.Value) : null,
-                            UpdateData = updateDateOption.isMatched ? Convert.ToString(updateDateOption.Value) : null
+                            UpdateData = updateDataOption.isMatched ? Convert.ToString(updateDataOption.Value) : null
                         };
 
                         var processor = new ConfigurationProcessor(configurationFile, false);

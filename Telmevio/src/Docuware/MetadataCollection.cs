@@ -25,7 +25,7 @@ namespace Telmevio.Docuware
             get
             {
                 int index = this.IndexOf(fieldName);
-                return (Metadata)this[index];
+                return this[index];
             }
         }
 
@@ -56,8 +56,7 @@ namespace Telmevio.Docuware
 
             // Contains and IndexOf on a Metadata use its Equals, so the match is by FieldName
             // only.
-            bool ct = Contains(value);
-            if (ct)
+            if (Contains(value))
             {
                 Metadata md = this[IndexOf(value)];
                 // A null existing value is filled in even without overwriteExisting; an empty

@@ -204,8 +204,7 @@ namespace Telmevio.Common.FileRepository
             }
             // If a document yields no files, the queue is empty here and Dequeue throws
             // InvalidOperationException.
-            var retVal = _currentDocumentFiles.Dequeue();
-            return retVal;
+            return _currentDocumentFiles.Dequeue();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
