@@ -32,9 +32,9 @@ namespace Telmevio.Common
         {
             // The tolerance is a fraction of v, not of other: for v = 100 and factor 0.05 the
             // range is 95 to 105, both ends included.
-            float r1 = v + Math.Abs(v * factor);
-            float r2 = v - Math.Abs(v * factor);
-            return other >= r2 && other <= r1;;
+            float upperBound = v + Math.Abs(v * factor);
+            float lowerBound = v - Math.Abs(v * factor);
+            return other >= lowerBound && other <= upperBound;
         }
     }
 }
